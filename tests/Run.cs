@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// A run of the example host in a fresh working folder (so a fresh config file), with the log and
+/// status output captured.
+/// </summary>
+public sealed class Run : IDisposable
+{
+    public readonly Host Host;
+    readonly StringWriter output = new StringWriter();
+    readonly TextWriter console = Console.Out;
+    public readonly string Folder = Directory.CreateTempSubdirectory("vfa").FullName;
+
+    public Run(bool properSave = true, Action beforeContent = null, string config = null)
+    {
+        Directory.SetCurrentDirectory(Folder);
+        if (config != null)
+        {
+            Directory.CreateDirectory("BepInEx/config");
+            File.WriteAllText("BepInEx/config/com.valnetix.voidfiendalternates.cfg", config);
+        }
+        Console.SetOut(output);
+        try { Host = new Host(properSave, beforeContent); }
+        catch { Console.SetOut(console); throw; }
+    }
+
+    public string Log => output.ToString();
+    public Run Do(params string[] lines) { foreach (var line in lines) Host.Do(line); return this; }
+    public string Status() => Host.Status();
+
+    public void Dispose()
+    {
+        Host.Dispose();
+        Console.SetOut(console);
+    }
+}
