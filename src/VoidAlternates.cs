@@ -46,9 +46,9 @@ public abstract class AlternateState : BaseSkillState
     public override void FixedUpdate()
     {
         base.FixedUpdate();
-        // Relies on enum order: only skills declared before Quarantine cancel when the button is
-        // released before committing.
-        if (Choice < Skill.Quarantine && !committed && isAuthority && inputBank && !inputBank.skill1.down) { outer.SetNextStateToMain(); return; }
+        // Relies on enum order: only Impale and Lash, the primaries, cancel when the primary button
+        // is released before committing.
+        if (Choice <= Skill.Lash && !committed && isAuthority && inputBank && !inputBank.skill1.down) { outer.SetNextStateToMain(); return; }
         if (Choice == Skill.Impale && Corrupted)
         {
             // A while loop, so one slow tick can fire several overdue shots. shots < 3 also bounds
