@@ -81,8 +81,8 @@ namespace RoR2
             var buttons = new[] { input.skill1, input.skill2, input.skill3, input.skill4 };
             for (int i = 0; i < 4; i++)
             {
-                if (slots[i] && buttons[i].down && (!slots[i].skillDef.mustKeyPress || !buttons[i].wasDown)) slots[i].ExecuteIfReady();
-                buttons[i].wasDown = buttons[i].down;
+                if (slots[i] && (buttons[i].down || buttons[i].pressed) && (!slots[i].skillDef.mustKeyPress || buttons[i].pressed)) slots[i].ExecuteIfReady();
+                buttons[i].pressed = false;
             }
         }
     }
@@ -152,7 +152,8 @@ namespace RoR2
     public sealed class CharacterDirection : MonoBehaviour { public Vector3 forward = Vector3.forward; }
     public sealed class InputBankTest : MonoBehaviour
     {
-        public sealed class ButtonState { public bool down; internal bool wasDown; }
+        /// <summary>A button; going down counts as a new press until the skill system has seen it.</summary>
+        public sealed class ButtonState { bool held; internal bool pressed; public bool down { get => held; set { pressed |= value && !held; held = value; } } }
         public Vector3 aimDirection = Vector3.forward;
         public readonly ButtonState skill1 = new ButtonState(), skill2 = new ButtonState(), skill3 = new ButtonState(), skill4 = new ButtonState();
         public Ray GetAimRay() => new Ray(GetComponent<CharacterBody>().corePosition, aimDirection);
