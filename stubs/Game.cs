@@ -224,7 +224,6 @@ namespace RoR2
         public void SetInterruptState(EntityState s, InterruptPriority priority) { if (CanInterruptState(priority)) SetNextState(s); }
         void SetState(EntityState s) { state?.OnExit(); state = s; s.outer = this; s.OnEnter(); }
         void FixedUpdate() { if (nextState != null) { var s = nextState; nextState = null; SetState(s); } state?.FixedUpdate(); }
-        void Update() => state?.Update();
         void OnDestroy() { state?.OnExit(); state = null; }
     }
 
@@ -478,8 +477,6 @@ namespace RoR2.ContentManagement
     {
         readonly List<T> items = new List<T>();
         public void Add(T[] added) => items.AddRange(added);
-        public int Length => items.Count;
-        public T this[int i] => items[i];
         internal void CopyFrom(NamedAssetCollection<T> other) { items.Clear(); items.AddRange(other.items); }
     }
     public sealed class ContentPack
@@ -512,7 +509,6 @@ namespace RoR2.ContentManagement
         public delegate void AddContentPackProviderDelegate(IContentPackProvider provider);
         public static event Action<AddContentPackProviderDelegate> collectContentPackProviders;
         static readonly List<ContentPack> packs = new List<ContentPack>();
-        public static IReadOnlyList<ContentPack> allLoadedContentPacks => packs;
         internal static void Clear() => packs.Clear();
         /// <summary>Runs every registered provider's three stages, then raises RoR2Application.onLoad.</summary>
         public static void LoadContent()
@@ -581,7 +577,7 @@ namespace EntityStates
     public class EntityState
     {
         public RoR2.EntityStateMachine outer;
-        public float fixedAge, age;
+        public float fixedAge;
         public GameObject gameObject => outer.gameObject;
         public Transform transform => outer.transform;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
@@ -594,7 +590,6 @@ namespace EntityStates
         public virtual void OnEnter() { }
         public virtual void OnExit() { }
         public virtual void FixedUpdate() => fixedAge += Time.fixedDeltaTime;
-        public virtual void Update() => age += Time.deltaTime;
         public virtual InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Any;
     }
     public class Idle : EntityState { }

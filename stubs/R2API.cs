@@ -20,7 +20,6 @@ namespace R2API
         public static ModdedDamageType ReserveDamageType() => new ModdedDamageType { index = ++reserved };
         public static void AddModdedDamageType(this ref DamageTypeCombo combo, ModdedDamageType type) =>
             combo.modded = (combo.modded ?? new int[0]).Append(type.index).ToArray();
-        public static bool HasModdedDamageType(this DamageTypeCombo combo, ModdedDamageType type) => combo.modded != null && combo.modded.Contains(type.index);
     }
 
     public static class PrefabAPI

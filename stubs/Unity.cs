@@ -483,8 +483,7 @@ namespace UnityEngine
     }
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
 
     public class Renderer : Behaviour
@@ -502,7 +501,6 @@ namespace UnityEngine
         public Color startColor, endColor;
         public int positionCount { get => positions.Length; set => Array.Resize(ref positions, value); }
         public void SetPosition(int index, Vector3 p) => positions[index] = p;
-        public Vector3 GetPosition(int index) => positions[index];
     }
     public sealed class TrailRenderer : Renderer
     {
@@ -594,7 +592,6 @@ namespace UnityEngine.Networking
         readonly BinaryWriter w = new BinaryWriter(new MemoryStream());
         public void Write(uint v) => w.Write(v);
         public void Write(int v) => w.Write(v);
-        public void Write(short v) => w.Write(v);
         public void Write(float v) => w.Write(v);
         public byte[] ToArray() { w.Flush(); return ((MemoryStream)w.BaseStream).ToArray(); }
     }
@@ -604,7 +601,6 @@ namespace UnityEngine.Networking
         public NetworkReader(byte[] data) { r = new BinaryReader(new MemoryStream(data)); }
         public uint ReadUInt32() => r.ReadUInt32();
         public int ReadInt32() => r.ReadInt32();
-        public short ReadInt16() => r.ReadInt16();
         public float ReadSingle() => r.ReadSingle();
     }
     public sealed class NetworkMessage

@@ -25,7 +25,7 @@ public sealed class Run : IDisposable
         }
         Console.SetOut(output);
         try { Host = new Host(properSave, beforeContent); }
-        catch { Console.SetOut(console); throw; }
+        catch { Console.SetOut(console); Directory.SetCurrentDirectory(Path.GetTempPath()); Directory.Delete(Folder, true); throw; }
     }
 
     public string Log => output.ToString();
@@ -36,5 +36,7 @@ public sealed class Run : IDisposable
     {
         Host.Dispose();
         Console.SetOut(console);
+        Directory.SetCurrentDirectory(Path.GetTempPath());
+        Directory.Delete(Folder, true);
     }
 }

@@ -27,6 +27,7 @@ public class SaveTests
         }
         using var second = new Run();
         second.Do("enemy 3 0 33", "wall 0 1 40 10 6 1", "pick special VoidFiendAlt.Special.Quarantine", "load " + file, "wait 0.2");
+        File.Delete(file);
         var special = second.Host.Player.skillLocator.special;
         Assert.Equal(0, special.stock);
         Assert.Equal(clock + .2f, special.rechargeStopwatch, 2);
