@@ -39,16 +39,9 @@ public sealed class Host : IDisposable
     static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
     static string F(float f) => f.ToString("0.###", CultureInfo.InvariantCulture);
     static Vector3 V(string[] a, int at) => new Vector3(F(a[at]), F(a[at + 1]), F(a[at + 2]));
-    GenericSkill Slot(string name)
-    {
-        var s = Player.skillLocator;
-        return name switch { "primary" => s.primary, "secondary" => s.secondary, "utility" => s.utility, "special" => s.special, _ => throw new ArgumentException("no slot " + name) };
-    }
-    InputBankTest.ButtonState Button(string name)
-    {
-        var i = Player.inputBank;
-        return new[] { i.skill1, i.skill2, i.skill3, i.skill4 }[Array.IndexOf(Game.SlotNames, name) is int n && n >= 0 ? n : throw new ArgumentException("no slot " + name)];
-    }
+    static int Index(string slot) => Array.IndexOf(Game.SlotNames, slot) is int n && n >= 0 ? n : throw new ArgumentException("no slot " + slot);
+    GenericSkill Slot(string name) { var s = Player.skillLocator; return new[] { s.primary, s.secondary, s.utility, s.special }[Index(name)]; }
+    InputBankTest.ButtonState Button(string name) { var i = Player.inputBank; return new[] { i.skill1, i.skill2, i.skill3, i.skill4 }[Index(name)]; }
 
     /// <summary>Carries out one command line.</summary>
     public void Do(string line)

@@ -4,7 +4,6 @@ using Xunit;
 
 public class MovementTests
 {
-    static float[] Lost(Run run) => run.Host.Enemies.Select(e => e.healthComponent.fullHealth - e.healthComponent.health).ToArray();
     static float Z(Run run) => run.Host.Player.transform.position.z;
 
     [Fact]
@@ -35,7 +34,7 @@ public class MovementTests
         using var run = new Run();
         run.Do("enemy 0 0 5", "enemy 0 0 10", "enemy 3 0 10", "enemy 0 0 20", "pick utility VoidFiendAlt.Utility.Displace", "corrupt on", "press utility", "wait 0.3", "release utility");
         Assert.Equal(16, Z(run), 3);
-        Assert.Equal(new[] { 24f, 24, 0, 0 }, Lost(run));
+        Assert.Equal(new[] { 24f, 24, 0, 0 }, run.Lost());
     }
 
     [Fact]
@@ -44,7 +43,7 @@ public class MovementTests
         using var run = new Run();
         var player = run.Host.Player;
         run.Do("enemy 0 0 4", "enemy 0 0 7", "pick utility VoidFiendAlt.Utility.Breach", "press utility", "wait 0.3", "release utility");
-        Assert.Equal(new[] { 48f, 0 }, Lost(run));
+        Assert.Equal(new[] { 48f, 0 }, run.Lost());
         Assert.True(player.HasBuff(RoR2Content.Buffs.HiddenInvincibility));
         float apex = 0;
         for (int i = 0; i < 150; i++) { run.Do("wait 0.02"); apex = System.Math.Max(apex, player.transform.position.y); }
@@ -60,13 +59,13 @@ public class MovementTests
     {
         using var run = new Run();
         run.Do("enemy 0 0 4", "enemy 0 0 10", "enemy 0 0 26", "enemy 0 0 32", "pick utility VoidFiendAlt.Utility.Breach", "corrupt on", "press utility", "wait 0.3", "release utility");
-        Assert.Equal(new[] { 0f, 0, 0, 0 }, Lost(run));
+        Assert.Equal(new[] { 0f, 0, 0, 0 }, run.Lost());
         run.Do("wait 3");
         Assert.InRange(Z(run), 20, 23);
-        Assert.Equal(new[] { 0f, 0, 96, 0 }, Lost(run));
+        Assert.Equal(new[] { 0f, 0, 96, 0 }, run.Lost());
         float start = Z(run);
         run.Do($"enemy 0 0 {start + 2}", $"enemy 0 0 {start + 7}", "wait 8", "press utility", "wait 0.3", "release utility");
-        Assert.Equal(new[] { 0f, 0, 192, 0, 96, 96 }, Lost(run));
+        Assert.Equal(new[] { 0f, 0, 192, 0, 96, 96 }, run.Lost());
         Assert.InRange(Z(run), start, start + 2);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -31,6 +32,8 @@ public sealed class Run : IDisposable
     public string Log => output.ToString();
     public Run Do(params string[] lines) { foreach (var line in lines) Host.Do(line); return this; }
     public string Status() => Host.Status();
+    /// <summary>The health each enemy has lost, in the order they were spawned.</summary>
+    public float[] Lost() => Host.Enemies.Select(e => e.healthComponent.fullHealth - e.healthComponent.health).ToArray();
 
     public void Dispose()
     {

@@ -10,7 +10,6 @@ using Xunit;
 public class SaveTests
 {
     const string Special = "com.valnetix.voidfiendalternates.special.v1", Fields = "com.valnetix.voidfiendalternates.fields.v1";
-    static float Lost(CharacterBody e) => e.healthComponent.fullHealth - e.healthComponent.health;
 
     [Fact]
     public void ARunSavesTheSpecialAndALiveFieldAndANewRunRestoresThem()
@@ -21,7 +20,7 @@ public class SaveTests
         {
             first.Do("enemy 3 0 33", "wall 0 1 40 10 6 1", "pick special VoidFiendAlt.Special.Quarantine", "pick secondary VoidFiendAlt.Secondary.Undertow",
                 "press special", "wait 0.3", "release special", "press secondary", "wait 2", "release secondary");
-            Assert.Equal(2 * 14.4f, Lost(first.Host.Enemies[0]), 3);
+            Assert.Equal(2 * 14.4f, first.Lost()[0], 3);
             clock = first.Host.Player.skillLocator.special.rechargeStopwatch;
             first.Do("save " + file);
         }
@@ -33,7 +32,7 @@ public class SaveTests
         Assert.Equal(clock + .2f, special.rechargeStopwatch, 2);
         Assert.Contains("field mode 6 pos (0, 1, 39.25)", second.Status());
         second.Do("wait 3");
-        Assert.Equal(4 * 14.4f, Lost(second.Host.Enemies[0]), 3);
+        Assert.Equal(4 * 14.4f, second.Lost()[0], 3);
     }
 
     [Fact]
