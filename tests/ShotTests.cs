@@ -58,12 +58,14 @@ public class ShotTests
     public void UndertowFliesThroughBodiesAndBurstsOnAWallIntoAPullingField()
     {
         using var run = new Run();
-        run.Do("enemy 0 0 10", "enemy 3 0 33", "wall 0 1 40 10 6 1", "pick secondary VoidFiendAlt.Secondary.Undertow", "press secondary", "wait 1", "release secondary");
+        run.Do("enemy 0 0 10", "enemy 3 0 33", "enemy -3 0 35 1000 400", "enemy 0 0 35 1000 100 boss", "wall 0 1 40 10 6 1",
+            "pick secondary VoidFiendAlt.Secondary.Undertow", "press secondary", "wait 1", "release secondary");
         Assert.Contains("field mode 6 pos (0, 1, 39.25)", run.Status());
         var pulled = run.Host.Enemies[1];
         run.Do("wait 4");
-        Near(new[] { 0, 6 * 14.4f }, run.Lost());
+        Near(new[] { 0, 6 * 14.4f, 6 * 14.4f, 6 * 14.4f }, run.Lost());
         Assert.True(Vector3.Distance(pulled.transform.position, new Vector3(0, 0, 39.25f)) < 3);
+        Assert.Equal((-3f, 35f, 0f, 35f), (run.Host.Enemies[2].transform.position.x, run.Host.Enemies[2].transform.position.z, run.Host.Enemies[3].transform.position.x, run.Host.Enemies[3].transform.position.z));
         Assert.DoesNotContain("field", run.Status());
     }
 
