@@ -106,15 +106,16 @@ namespace RoR2
             health = Math.Max(0, health - left);
         }
         public void AddBarrier(float amount) { if (alive) barrier = Math.Min(fullCombinedHealth, barrier + amount); }
+        float mass => Math.Max(1, body.rigidbody ? body.rigidbody.mass : 1);
         public void TakeDamageForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false)
         {
             var motor = body.characterMotor;
-            if (motor) motor.velocity += force / Math.Max(1, body.rigidbody ? body.rigidbody.mass : 1);
+            if (motor) motor.velocity += force / mass;
         }
         public void TakeDamageForce(PhysForceInfo info)
         {
             var motor = body.characterMotor; if (!motor) return;
-            var change = info.massIsOne ? info.force : info.force / Math.Max(1, body.rigidbody ? body.rigidbody.mass : 1);
+            var change = info.massIsOne ? info.force : info.force / mass;
             motor.velocity = info.resetVelocity ? change : motor.velocity + change;
             if (info.ignoreGroundStick) motor.isGrounded = false;
         }

@@ -411,10 +411,10 @@ namespace UnityEngine
         /// </summary>
         static RaycastHit[] Sweep(Vector3 a, Vector3 b, float r, Vector3 dir, float max, int mask, QueryTriggerInteraction q)
         {
-            dir = dir.normalized; bool single = (b - a).sqrMagnitude == 0; var found = new List<RaycastHit>();
+            dir = dir.normalized; var found = new List<RaycastHit>();
             foreach (var c in Candidates(mask, q))
             {
-                Func<float, bool> touches = t => (single ? c.Distance(a + dir * t) : c.Distance(a + dir * t, b + dir * t)) <= r + 1e-4f;
+                Func<float, bool> touches = t => c.Distance(a + dir * t, b + dir * t) <= r + 1e-4f;
                 if (touches(0)) { found.Add(Hit(c, 0, a, -dir)); continue; }
                 float lo = 0;
                 for (float t = Math.Min(.05f, max); ; t = Math.Min(t + .05f, max))
@@ -423,7 +423,7 @@ namespace UnityEngine
                     {
                         float hi = t;
                         for (int i = 0; i < 20; i++) { float mid = (lo + hi) / 2; if (touches(mid)) hi = mid; else lo = mid; }
-                        var center = (single ? a : c.Distance(a + dir * hi) <= c.Distance(b + dir * hi) ? a : b) + dir * hi;
+                        var center = (c.Distance(a + dir * hi) <= c.Distance(b + dir * hi) ? a : b) + dir * hi;
                         var point = c.ClosestPoint(center);
                         var normal = (center - point).normalized;
                         found.Add(Hit(c, hi, point, normal.sqrMagnitude > 0 ? normal : -dir));
@@ -570,12 +570,11 @@ namespace UnityEngine.Networking
         public static void Spawn(GameObject go)
         {
             foreach (var b in go.components.OfType<NetworkBehaviour>()) b.netId = new NetworkInstanceId(++next);
-            var id = go.GetComponent<NetworkIdentity>(); if (id) id.netId = new NetworkInstanceId(++next);
         }
         public static void Destroy(GameObject go) => Object.Destroy(go);
     }
     public struct NetworkInstanceId { public uint Value { get; } public NetworkInstanceId(uint value) { Value = value; } }
-    public class NetworkIdentity : MonoBehaviour { public NetworkInstanceId netId { get; internal set; } }
+    public class NetworkIdentity : MonoBehaviour { }
     public class NetworkBehaviour : MonoBehaviour
     {
         public NetworkInstanceId netId { get; internal set; }
