@@ -118,7 +118,7 @@ namespace VoidFiendAlternates
                         Vector3 end = aim.GetPoint(18f);
                         new BulletAttack {
                             owner = gameObject, weapon = gameObject, origin = aim.origin, aimVector = aim.direction, bulletCount = 1,
-                            damage = damage, procCoefficient = 1f, isCrit = RollCrit(), maxDistance = 18f, radius = .6f,
+                            damage = damage, procCoefficient = proc, isCrit = RollCrit(), maxDistance = 18f, radius = .6f,
                             smartCollision = true, falloffModel = BulletAttack.FalloffModel.None,
                             damageType = Combat.Type(Choice, false), stopperMask = LayerIndex.world.mask | LayerIndex.entityPrecise.mask
                         }.Fire();

@@ -122,7 +122,7 @@ public abstract class AlternateState : BaseSkillState
                         aimVector = aim.direction,
                         bulletCount = 1u,
                         damage = damage,
-                        procCoefficient = 1f,
+                        procCoefficient = proc,
                         isCrit = RollCrit(),
                         maxDistance = 18f,
                         radius = .6f,
