@@ -26,20 +26,19 @@ namespace VoidFiendAlternates
 
         protected override void Commit()
         {
-            // Only the server moves the body; remote peers play no cast sound here, unlike the
-            // base Commit.
+            // The sound plays on every peer, as in the base Commit; only the server moves the body.
+            Visuals.CastSound(gameObject, Choice, Corrupted);
             if (!NetworkServer.active) return;
             Vector3 start = transform.position;
             Vector3 end = Combat.BlinkEndpoint(characterBody, GetAimRay().direction, Corrupted ? 16f : 12f);
             // A blink shorter than 0.01 units (squared length 0.0001) is skipped, so no teleport
-            // or path damage happens. The effect and sound still play.
+            // or path damage happens. The effect still plays.
             if ((end - start).sqrMagnitude > .0001f)
             {
                 TeleportHelper.TeleportGameObject(gameObject, end);
                 if (Corrupted) Combat.Path(characterBody, start, end);
             }
             Visuals.Emit(start, end, 1f, VisualKind.Tear, .18f, Corrupted);
-            Visuals.CastSound(gameObject, Choice, Corrupted);
         }
     }
 

@@ -196,6 +196,7 @@ public class Displace : AlternateState
     protected override float CommitTime => 0f;
     protected override void Commit()
     {
+        Visuals.CastSound(gameObject, Choice, Corrupted);
         if (!NetworkServer.active) return;
         Vector3 origin = transform.position;
         Vector3 destination = Combat.BlinkEndpoint(characterBody, GetAimRay().direction, Corrupted ? 16 : 12);
@@ -206,7 +207,6 @@ public class Displace : AlternateState
             if (Corrupted) Combat.Path(characterBody, origin, destination);
         }
         Visuals.Emit(origin, destination, 1f, VisualKind.Tear, .4f, Corrupted);
-        Visuals.CastSound(gameObject, Choice, Corrupted);
     }
 }
 public sealed class CorruptedDisplace : Displace { protected override bool Corrupted => true; }
