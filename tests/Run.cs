@@ -26,7 +26,7 @@ public sealed class Run : IDisposable
         }
         Console.SetOut(output);
         try { Host = new Host(properSave, beforeContent); }
-        catch { Console.SetOut(console); Directory.SetCurrentDirectory(Path.GetTempPath()); Directory.Delete(Folder, true); throw; }
+        catch { Restore(); throw; }
     }
 
     public string Log => output.ToString();
@@ -38,6 +38,12 @@ public sealed class Run : IDisposable
     public void Dispose()
     {
         Host.Dispose();
+        Restore();
+    }
+
+    /// <summary>Gives the console back and removes the run's folder.</summary>
+    void Restore()
+    {
         Console.SetOut(console);
         Directory.SetCurrentDirectory(Path.GetTempPath());
         Directory.Delete(Folder, true);
