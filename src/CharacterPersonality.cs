@@ -1,7 +1,3 @@
-using BepInEx.Configuration;
-using RoR2;
-using UnityEngine;
-
 namespace VoidFiendAlternates
 {
     /// <summary>

@@ -5,7 +5,6 @@ using System.Collections;
 using RoR2.ContentManagement;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using UnityEngine.ResourceManagement.AsyncOperations;
 
 /// <summary>Content pack provider.</summary>
 public sealed class Content : IContentPackProvider

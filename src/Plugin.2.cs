@@ -1,27 +1,10 @@
-using BepInEx;
-using BepInEx.Configuration;
-using Newtonsoft.Json;
-using EntityStates;
-using ProperSave;
-using R2API;
 using RoR2;
-using RoR2.ContentManagement;
-using RoR2.ExpansionManagement;
-using RoR2.Networking;
 using RoR2.Projectile;
 using RoR2.Skills;
-using RoR2.UI;
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.Networking;
-using UnityEngine.ResourceManagement.ResourceProviders;
-using UnityEngine.SceneManagement;
 
 namespace VoidFiendAlternates
 {

@@ -1,5 +1,3 @@
-using System;
-using RoR2;
 using UnityEngine;
 
 namespace VoidFiendAlternates

@@ -567,9 +567,6 @@ namespace RoR2.Networking
     }
 }
 
-namespace RoR2.UI { public sealed class HUD : UnityEngine.MonoBehaviour { } }
-namespace RoR2.ExpansionManagement { public sealed class ExpansionDef : UnityEngine.ScriptableObject { } }
-
 namespace EntityStates
 {
     public enum InterruptPriority { Any, Skill, PrioritySkill, Pain, Stun, Frozen, Vehicle, Death }

@@ -542,11 +542,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     }
 }
 
-namespace UnityEngine.ResourceManagement.ResourceProviders
-{
-    public struct SceneInstance { public SceneManagement.Scene Scene; }
-}
-
 namespace UnityEngine.AddressableAssets
 {
     public static class Addressables
