@@ -112,7 +112,7 @@ namespace VoidFiendAlternates
                 // and indexes stay the same.
                 families[slot].variants = variants.ToArray();
             }
-            pack.skillDefs.Add(Defs.Cast<AlternateSkillDef>().Cast<SkillDef>().ToArray());
+            pack.skillDefs.Add(Defs.Cast<SkillDef>().ToArray());
             pack.entityStateTypes.Add(states.Cast<Type>().ToArray());
             Visuals.Build(pack);
             Projectiles.Build(pack);

@@ -169,8 +169,8 @@ namespace VoidFiendAlternates
             while (pulse < count && age + 1e-5f >= Balance.PulseTime(kind, expressive, pulse))
             {
                 Combat.Area(owner, transform.position, radius, damage.damage, mode == 6 ? .2f : mode == 7 ? 1 : .5f,
-                    kind, !(mode == 6));
-                Visuals.Emit(transform.position, transform.position, radius, VisualKind.Ring, .15f, !(mode == 6));
+                    kind, mode != 6);
+                Visuals.Emit(transform.position, transform.position, radius, VisualKind.Ring, .15f, mode != 6);
                 pulse++;
             }
             if (pulse >= count) End();
