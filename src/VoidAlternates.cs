@@ -110,7 +110,6 @@ public abstract class AlternateState : BaseSkillState
                 }
                 else
                 {
-                    var end = aim.GetPoint(18f);
                     new BulletAttack
                     {
                         owner = gameObject,
@@ -128,7 +127,7 @@ public abstract class AlternateState : BaseSkillState
                         damageType = Combat.Type(Choice),
                         stopperMask = LayerIndex.world.mask | LayerIndex.entityPrecise.mask,
                     }.Fire();
-                    end = Combat.AimPoint(aim, 18f);
+                    var end = Combat.AimPoint(aim, 18f);
                     Visuals.Emit(aim.origin, end, 1f, VisualKind.Tendril, .28f, false);
                 }
                 break;
