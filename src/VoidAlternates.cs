@@ -225,7 +225,7 @@ public class Breach : BaseSkillState
         // Aiming straight up or down leaves no horizontal part, so facing is used instead.
         if (input.sqrMagnitude < .001f) input = characterDirection.forward;
         input.Normalize();
-        float distance = Balance.LaunchScale(moveSpeedStat, characterBody.baseMoveSpeed);
+        float launchScale = Balance.LaunchScale(moveSpeedStat, characterBody.baseMoveSpeed);
         float gravity = Physics.gravity.y;
         // Launch speed v = sqrt(2·|g|·h) with h = 8 puts the apex 8 units up. With g = -9.81, v ≈
         // 12.53 and maxFlight = 2v/|g| ≈ 2.55 s.
@@ -235,9 +235,9 @@ public class Breach : BaseSkillState
         {
             PhysForceInfo force = PhysForceInfo.Create();
             // Horizontal speed is divided by maxFlight so total drift over a full arc is 22 ×
-            // distance forward for corrupted, or 10 × distance backward for controlled, since the
-            // sign is negative.
-            force.force = input * ((Corrupted ? 22f : -10f) / maxFlight) * distance + Vector3.up * upward;
+            // launchScale forward for corrupted, or 10 × launchScale backward for controlled, since
+            // the sign is negative.
+            force.force = input * ((Corrupted ? 22f : -10f) / maxFlight) * launchScale + Vector3.up * upward;
             force.massIsOne = true;
             // Resetting velocity keeps prior momentum from adding to the leap.
             force.resetVelocity = true;
@@ -252,7 +252,7 @@ public class Breach : BaseSkillState
             protectedTravel = true;
             // Controlled leaps damage the takeoff point. Corrupted ones damage only on impact.
             if (!Corrupted) Combat.Area(characterBody, previous, 6f, damageStat * 4f, 1f, Skill.Breach, false);
-            Telemetry.Event(Skill.Breach, Corrupted, "activation", distance);
+            Telemetry.Event(Skill.Breach, Corrupted, "activation", launchScale);
         }
         Visuals.Emit(previous, previous, Corrupted ? 1f : 6f, VisualKind.Ring, .4f, Corrupted);
     }
