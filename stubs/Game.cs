@@ -30,8 +30,7 @@ namespace RoR2
     public static class RoR2Content { public static class Buffs { public static readonly BuffDef HiddenInvincibility = new BuffDef { name = "HiddenInvincibility" }; } }
     public sealed class HurtBox : MonoBehaviour { public HealthComponent healthComponent; }
     public enum DamageColorIndex { Default }
-    [Flags] public enum DamageType : uint { Generic = 0 }
-    public struct DamageTypeCombo { public DamageType damageType; internal int[] modded; }
+    public struct DamageTypeCombo { internal int[] modded; }
     public struct ProcChainMask { public uint mask; }
 
     public sealed class DamageInfo

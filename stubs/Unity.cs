@@ -535,7 +535,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public T Result { get; internal set; }
         public AsyncOperationStatus Status { get; internal set; }
         public Exception OperationException { get; internal set; }
-        public bool IsDone => true;
         object IEnumerator.Current => null;
         bool IEnumerator.MoveNext() => false;
         void IEnumerator.Reset() { }
